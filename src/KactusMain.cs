@@ -12,7 +12,6 @@ namespace KNmSapceBD
     /// clients see methods from both IKNmSapce and IAppServer.
     /// </summary>
     [ClassInterface(ClassInterfaceType.AutoDual)]
-    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [Guid("BD1C8B5B-C032-4F4A-AD6A-BDB37494EF1F")]
     [ComVisible(true), ProgId("KNmSapceBD.KNmSapce")]
     public class KNmSapce : KNmSapceBD.IKNmSapce, Midas.IAppServer, IDisposable
