@@ -158,7 +158,7 @@ public class KNmSapceTests : IDisposable
     }
 
     [Fact]
-    public void Dispose_ClosesTheChannel_AbortsAFaultedOne_AndIgnoresNoChannel()
+    public void Dispose_ClosesTheChannel_SurvivesALostSession_AndIgnoresNoChannel()
     {
         new KNmSapce().Dispose();
         client.Dispose();
