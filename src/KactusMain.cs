@@ -48,11 +48,11 @@ namespace KNmSapceBD
             // Re-login replays the last payload seen by ProgramLogin. If no login has run since
             // construction, g_data_in is null and the cast inside ProgramLogin throws, which
             // surfaces as a COMException rather than a reconnect.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
-                // Only a result of 1 counts as a failed login here. A communication or timeout
-                // failure during the re-login makes ProgramLogin return 0, so the caller goes on
-                // to retry on the new channel anyway.
+                // A result of 1 is a refused login. A communication or timeout failure during the
+                // re-login makes ProgramLogin return 0 with an int 0 as its output, so it fails
+                // the reconnect too instead of letting the caller retry on a channel with no login.
                 throw new COMException(g_Txterror);
             }
         }
@@ -62,8 +62,9 @@ namespace KNmSapceBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // The new channel replaces com without closing the old one. This is also the path
+            // The old channel is aborted before the new one replaces com. This is also the path
             // InicializaServer takes on every reconnect.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<KNmSapceBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
         }
 
