@@ -107,23 +107,23 @@ namespace KNmSapceBD
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
 
-            object[] pararametros;
+            object[] parametros;
             // Params was replaced by "" on DBNull just above, so the DBNull test here never
             // matches; only a real object[] is passed through, and any other value, including "",
             // is wrapped as the single element of a one-item array.
             if ((Params is object[]) & !(Params is DBNull))
-                pararametros = (object[])Params;
+                parametros = (object[])Params;
             else
             {
-                pararametros = new object[1];
-                pararametros[0] = Params;
+                parametros = new object[1];
+                parametros[0] = Params;
             }
 
             try
             {
-                object results = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pararametros, ref OwnerData);
+                object results = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 // Params is declared ref, but the client gets "" back whatever the server put into
-                // pararametros, so any values returned through it are dropped.
+                // parametros, so any values returned through it are dropped.
                 Params = "";
                 return results;
             }
@@ -134,14 +134,14 @@ namespace KNmSapceBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object results = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pararametros, ref OwnerData);
+                object results = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return results;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object results = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pararametros, ref OwnerData);
+                object results = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return results;
             }
