@@ -445,8 +445,7 @@ namespace KNmSapceBD
             try
             {
                 object[] _in = (object[])pDataIN;
-                int result = com.GenerarRMT(_in);
-                return result;
+                return com.GenerarRMT(_in);
             }
             catch (FaultException ex)
             {
